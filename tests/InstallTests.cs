@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace NormeTia.Tests
@@ -12,6 +14,15 @@ namespace NormeTia.Tests
         string Config => Path.Combine(dir, "config", "config.ini");
 
         int Install(string uid) => Setup.Main(new[] { "/uid=" + uid, "/targetdir=" + dir, dll });
+
+        static Process[] Monitors() => Process.GetProcessesByName("WelneLixPrintServiceMonitor");
+
+        static bool Poll(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(50);
+            return done();
+        }
 
         public void Dispose()
         {
@@ -42,6 +53,34 @@ namespace NormeTia.Tests
         public void InstallFailsWithoutConfigIni()
         {
             Assert.Equal(1, Install("42"));
+        }
+
+        [Fact]
+        public void InstallStartsTheMonitorInTheFolderOfTheAssembly()
+        {
+            Directory.SetCurrentDirectory(dir);
+            Assert.Equal(0, Install(""));
+            Assert.True(Poll(() => Monitors().Length == 1));
+            Assert.True(File.Exists("/proc/" + Monitors()[0].Id + "/cwd/NormeTia.dll"));
+        }
+
+        [Fact]
+        public void SecondInstallReplacesTheRunningMonitor()
+        {
+            Install("");
+            Assert.True(Poll(() => Monitors().Length == 1));
+            int first = Monitors()[0].Id;
+            Install("");
+            Assert.True(Poll(() => Monitors().Length == 1 && Monitors()[0].Id != first));
+        }
+
+        [Fact]
+        public void UninstallLeavesNoMonitorRunning()
+        {
+            Install("");
+            Assert.True(Poll(() => Monitors().Length == 1));
+            Setup.Main(new[] { "/u", dll });
+            Assert.True(Poll(() => Monitors().Length == 0));
         }
     }
 }
