@@ -23,10 +23,10 @@ namespace NormeTia
         {
             try
             {
-                Process[] process = Process.GetProcessesByName(processName);
-                foreach (Process currentPocess in process)
+                Process[] processes = Process.GetProcessesByName(processName);
+                foreach (Process currentProcess in processes)
                 {
-                    currentPocess.Kill();
+                    currentProcess.Kill();
                 }
             }
             catch (Exception ex)
