@@ -64,7 +64,7 @@ namespace NormeTia
 
                 //先读出来
                 string line;
-                string context = "";
+                string content = "";
                 // A missing config.ini throws here and is not caught in this method.
                 using (StreamReader sr = new StreamReader(configFile))
                 {
@@ -77,18 +77,18 @@ namespace NormeTia
                         if(!line.Contains("uid="))
                         {
                             //把所有内容取出来，在重新写回去
-                            context = context + line + Environment.NewLine;
+                            content = content + line + Environment.NewLine;
                         }
                         else //line.Contains("uid=")
                         {
-                            context = context + "uid=" + uid.Trim() + Environment.NewLine;
+                            content = content + "uid=" + uid.Trim() + Environment.NewLine;
                         }
                         line = sr.ReadLine();
                     }
                 }
 
                 // Written only after the reader is disposed, so the file is no longer held open.
-                File.WriteAllText(configFile, context);
+                File.WriteAllText(configFile, content);
             }
 
             return;
